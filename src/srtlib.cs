@@ -175,9 +175,7 @@ namespace SrtLib
                 string contenu = listeRichStringss[i].text.Trim();
                 string value = contenu;
                 string nextLine = "";
-                // Only lines up to the third-to-last get a next line. The last two lines therefore
-                // always close their sentence once they end with punctuation.
-                if (i < listeRichStringss.Count - 2)
+                if (i < listeRichStringss.Count - 1)
                 {
                     nextLine = listeRichStringss[i + 1].text;
                 }
@@ -283,17 +281,16 @@ namespace SrtLib
             }
 
             List<string> vals = new List<string>();
-            StreamReader reader = new StreamReader(this.fileNameTxt, Encoding.Default);
+            StreamReader reader = new StreamReader(this.fileNameTxt, encodage);
             string data = reader.ReadLine();
             if (data != null)
             {
-                vals.Add(data);
+                vals.Add(Utils.replaceAntidoteErrors(data));
             }
 
             while ((data = reader.ReadLine()) != null)
             {
 
-                // Lines after the first go through ligature repair before matching.
                 data = Utils.replaceAntidoteErrors(data);
                 if (data != null)
                 {
@@ -447,6 +444,11 @@ namespace SrtLib
 
     public static class Utils
     {
+        static Utils()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// Overwrites the file. A write error is only printed to the console.
         /// </summary>
@@ -551,7 +553,7 @@ namespace SrtLib
                 string contenuline = contenu[i].Trim();
                 string value = contenuline;
                 string nextLine = "";
-                if (i < contenu.Count - 2)
+                if (i < contenu.Count - 1)
                 {
                     nextLine = contenu[i + 1];
                 }
