@@ -129,7 +129,10 @@ namespace SrtLib
                 }
                 reader.Close();
                 // The last subtitle has no following number line, so it is added here.
-                this.liste.Add(st);
+                if (st.id >= 0)
+                {
+                    this.liste.Add(st);
+                }
 
 
 
@@ -450,7 +453,7 @@ namespace SrtLib
         }
 
         /// <summary>
-        /// Overwrites the file. A write error is only printed to the console.
+        /// Overwrites the file. A write error is printed to the console and thrown again.
         /// </summary>
         public static void ecrire(string fichier, List<string> content, Encoding enc)
         {
@@ -467,6 +470,7 @@ namespace SrtLib
             catch (Exception ex)
             {
                 Console.Write(ex.Message);
+                throw;
             }
         }
 
@@ -481,7 +485,7 @@ namespace SrtLib
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -606,6 +610,10 @@ namespace SrtLib
 
 
             }
+            if (phrase.Length > 0)
+            {
+                liste.Add(phrase);
+            }
 
             return liste;
         }
@@ -627,11 +635,11 @@ namespace SrtLib
 
             if (n == 0)
             {
-                return m;
+                return 0.0;
             }
             else if (m == 0)
             {
-                return n;
+                return 0.0;
             }
 
             int cost;
@@ -694,6 +702,7 @@ namespace SrtLib
                 {
                     objEncodage = Encoding.GetEncoding("Windows-1252");
                 }
+                objFileStream.Close();
             }
             catch (Exception ex)
             {

@@ -90,6 +90,9 @@ namespace SrtLib.Tests
             SubtitleFile f = Charger(chemin, new List<string>());
             f.exportOriginal();
             Assert.Equal(Srt, File.ReadAllLines(Path.Combine(Path.GetDirectoryName(chemin), "film_corrige.srt"), f.encodage));
+
+            f.fileNameCorrected = Path.Combine(Path.GetDirectoryName(chemin), "absent", "film_corrige.srt");
+            Assert.ThrowsAny<IOException>(() => f.exportOriginal());
         }
 
         [Theory]
@@ -139,6 +142,7 @@ namespace SrtLib.Tests
             Assert.Equal("a > b <i>c</i>", Utils.removeFormating("a > b <i>c</i>"));
             Assert.Equal(80.0, Utils.levenshteinMatch("chat", "chats"), 6);
             Assert.Equal(0.0, Utils.levenshteinMatch(null, "chats"));
+            Assert.Equal(0.0, Utils.levenshteinMatch("", "chats"));
             Assert.Equal("mon cœur, MON CŒUR", Utils.replaceAntidoteErrors("mon c?ur, MON C?UR"));
             Assert.Equal(new[] { "Il fait beau.", "Je pense que... on va partir." }, Utils.toPhraseArray(new List<string> { "Il fait beau.", "Je pense que...", "on va partir." }));
             Assert.Equal(new[] { "Tu viens?", "Non." }, Utils.toPhraseArray(new List<string> { "- Tu viens?", "- Non." }));
