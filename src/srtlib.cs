@@ -160,27 +160,27 @@ namespace SrtLib
             {
                 this.listePhrases = new List<string>();
             }
-            List<RichString> listeRichStringss = new List<RichString>();
+            List<RichString> listeRichStrings = new List<RichString>();
             foreach (SousTitre st in this.liste)
             {
                 foreach (RichString rs in st.getContent())
                 {
-                    listeRichStringss.Add(rs);
+                    listeRichStrings.Add(rs);
                 }
             }
 
             string phrase = "";
             List<RichString> listeMatches = new List<RichString>();
-            for (int i = 0; i < listeRichStringss.Count; i++)
+            for (int i = 0; i < listeRichStrings.Count; i++)
             {
-                listeMatches.Add(listeRichStringss[i]);
+                listeMatches.Add(listeRichStrings[i]);
 
-                string contenu = listeRichStringss[i].text.Trim();
+                string contenu = listeRichStrings[i].text.Trim();
                 string value = contenu;
                 string nextLine = "";
-                if (i < listeRichStringss.Count - 1)
+                if (i < listeRichStrings.Count - 1)
                 {
-                    nextLine = listeRichStringss[i + 1].text;
+                    nextLine = listeRichStrings[i + 1].text;
                 }
 
 
@@ -198,7 +198,7 @@ namespace SrtLib
                 {
                     phrase = phrase + " " + contenu;
                 }
-                listeRichStringss[i].linePart = contenu;
+                listeRichStrings[i].linePart = contenu;
 
 
 
@@ -242,8 +242,8 @@ namespace SrtLib
                             match.line = lineIndice;
                         }
                         listeMatches = new List<RichString>();
-                        listeRichStringss[i].line = lineIndice;
-                        listeRichStringss[i].lineFull = phrase;
+                        listeRichStrings[i].line = lineIndice;
+                        listeRichStrings[i].lineFull = phrase;
 
                         lineIndice++;
                         phrase = "";
@@ -254,15 +254,15 @@ namespace SrtLib
             // sentence index.
             if (phrase.Length > 0)
             {
-                int j = listeRichStringss.Count - 1;
+                int j = listeRichStrings.Count - 1;
                 listePhrases.Add(phrase);
                 foreach (RichString match in listeMatches)
                 {
                     match.lineFull = phrase;
                     match.line = lineIndice;
                 }
-                listeRichStringss[j].line = lineIndice;
-                listeRichStringss[j].lineFull = phrase;
+                listeRichStrings[j].line = lineIndice;
+                listeRichStrings[j].lineFull = phrase;
             }
         }
 
@@ -898,9 +898,9 @@ namespace SrtLib
             int ms = -1;
             if (timecode.Contains(" --> "))
             {
-                string debut = timecode.Substring(timecode.IndexOf(" --> ") + 4);
+                string fin = timecode.Substring(timecode.IndexOf(" --> ") + 4);
 
-                String[] split = debut.Split(',');
+                String[] split = fin.Split(',');
                 if (split.Length > 0)
                 {
                     try
@@ -993,9 +993,9 @@ namespace SrtLib
                     {
                         String test = "";
 
-                        for (int id = 0; id <= i; id++)
+                        for (int j = 0; j <= i; j++)
                         {
-                            test += phrase[id] + " ";
+                            test += phrase[j] + " ";
                         }
                         if (test.Length > 0)
                         {
@@ -1043,12 +1043,12 @@ namespace SrtLib
 
         public override string ToString()
         {
-            string textt = "";
+            string texte = "";
             foreach (RichString rs in contenu)
             {
-                textt += rs.text;
+                texte += rs.text;
             }
-            return string.Format("{0} [{1}]: {2}", id, timecode, textt);
+            return string.Format("{0} [{1}]: {2}", id, timecode, texte);
         }
 
         /// <summary>
@@ -1112,17 +1112,17 @@ namespace SrtLib
         {
             string content = a.lineFull;
 
-            double distance = Utils.levenshteinMatch(content, b);
+            double match = Utils.levenshteinMatch(content, b);
 
             if (b.Length < 6)
             {
-                distance -= (Math.Abs(a.line - lineNumber) * 5);
+                match -= (Math.Abs(a.line - lineNumber) * 5);
             }
             else
             {
-                distance -= (Math.Abs(a.line - lineNumber) * 2);
+                match -= (Math.Abs(a.line - lineNumber) * 2);
             }
-            return distance;
+            return match;
         }
 
 
