@@ -317,7 +317,7 @@ namespace SrtLib
                 eventInfo("Nombre de lignes identiques, assignation automatique de la correction.");
                 foreach (SousTitre st in this.liste)
                 {
-                    traitement(1, ((double)trt / (double)this.liste.Count) * 100.0);
+                    traitement(1, ((double)trt / this.liste.Count) * 100.0);
                     
                     st.testerLignesQuickly(vals);
                     
@@ -330,7 +330,7 @@ namespace SrtLib
 
                 foreach (SousTitre st in this.liste)
                 {
-                    traitement(1, ((double)trt / (double)this.liste.Count) * 100.0);
+                    traitement(1, ((double)trt / this.liste.Count) * 100.0);
                     st.testerLignes(vals);
                     trt++;
                 }
@@ -365,10 +365,10 @@ namespace SrtLib
             foreach (SousTitre st in this.liste)
             {
                 st.assignCorrection(ref fullCMP, ref offsetCMP);
-                traitement(2, ((double)trt / (double)this.liste.Count) * 100.0);
+                traitement(2, ((double)trt / this.liste.Count) * 100.0);
                 trt++;
             }
-            traitement(2, ((double)100));
+            traitement(2, 100.0);
             DateTime fin2 = DateTime.Now;
             fin2.Subtract(fin);
             eventInfo("Terminé.");
@@ -666,7 +666,7 @@ namespace SrtLib
             {
                 max = t.Length;
             }
-            double pct = ((1.0 - ((double)dist / (double)max)) * 100.0);
+            double pct = ((1.0 - ((double)dist / max)) * 100.0);
 
             return pct;
         }
@@ -825,8 +825,7 @@ namespace SrtLib
         public static string timecodeToString(int ms)
         {
             TimeSpan s = new TimeSpan(0, 0, 0, 0, ms);
-            string strs = string.Format("{0:00}:{1:00}:{2:00},{3:000}", s.Hours, s.Minutes, s.Seconds, s.Milliseconds);
-            return strs;
+            return string.Format("{0:00}:{1:00}:{2:00},{3:000}", s.Hours, s.Minutes, s.Seconds, s.Milliseconds);
         }
     }
 
@@ -948,9 +947,8 @@ namespace SrtLib
         /// </summary>
         public void assignCorrection(ref string fullCMP, ref int offsetCMP)
         {
-            foreach (RichString rs in this.contenu)
+            foreach (RichString rstring in this.contenu)
             {
-                RichString rstring = rs as RichString;
                 // An unchanged sentence keeps the original text, formatting included, and resets
                 // the running offset for the next sentence.
                 if (rstring.lineFull.Equals(rstring.lineFullCorrected))
@@ -1057,9 +1055,8 @@ namespace SrtLib
         /// </summary>
         public void testerLignesQuickly(List<string> vals)
         {
-            foreach (RichString rstring in this.contenu)
+            foreach (RichString rs in this.contenu)
             {
-                RichString rs = rstring as RichString;
                 rs.lineFullCorrected = vals[rs.line];
                 rs.matchPct = this.matchPct(rs, vals[rs.line], rs.line);
             }
@@ -1072,11 +1069,8 @@ namespace SrtLib
         /// </summary>
         public void testerLignes(List<string> vals)
         {
-            int test = 0;
-
-            foreach (RichString rstring in this.contenu)
+            foreach (RichString rs in this.contenu)
             {
-                RichString rs = rstring as RichString;
                 String valCorrected = "";
                 double max = 0;
 
@@ -1099,7 +1093,6 @@ namespace SrtLib
                 }
                 rs.matchPct = max;
                 rs.lineFullCorrected = valCorrected;
-                test++;
             }
         }
 
