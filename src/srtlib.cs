@@ -285,12 +285,7 @@ namespace SrtLib
 
             List<string> vals = new List<string>();
             StreamReader reader = new StreamReader(this.fileNameTxt, encodage);
-            string data = reader.ReadLine();
-            if (data != null)
-            {
-                vals.Add(Utils.replaceAntidoteErrors(data));
-            }
-
+            string data;
             while ((data = reader.ReadLine()) != null)
             {
 
@@ -633,11 +628,7 @@ namespace SrtLib
             int m = t.Length;
             int[,] d = new int[n + 1, m + 1];
 
-            if (n == 0)
-            {
-                return 0.0;
-            }
-            else if (m == 0)
+            if (n == 0 || m == 0)
             {
                 return 0.0;
             }
